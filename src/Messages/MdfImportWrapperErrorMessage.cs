@@ -1,0 +1,18 @@
+namespace torneTec.Veos.Common.Components.DataLogger.Messages
+{
+    using torneTec.Veos.Common.Libraries.VeosTypes;
+    using torneTec.Veos.Common.Libraries.WcfTypes;
+
+    public class MdfImportWrapperErrorMessage : OffSimRawMessage
+    {
+        public MdfImportWrapperErrorMessage()
+            : base(Severity.Error)
+        {
+            this.ModuleName = "DataLogger";
+            this.MainModuleNumber = 99;
+            this.SubModuleNumber = 300;
+            this.MessageCode = 1001;
+            this.DialogFormat = DialogFormat.Masked;
+        }
+    }
+}

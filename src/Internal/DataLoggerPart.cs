@@ -172,7 +172,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             this.CheckExperimentStore(experimentStoreId);
             try
             {
-                return this.MdfImportExport.LoadMdfFile(experimentStoreId, resultStoreId, filename);
+                return MdfImportExport.LoadMdfFile(experimentStoreId, resultStoreId, filename);
             }
             catch (MdfImportExportWrapperException loadException)
             {
@@ -194,7 +194,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             this.CheckExperimentStore(experimentStoreId);
             try
             {
-                return this.MdfImportExport.LoadMdfFile(experimentStoreId, filename);
+                return MdfImportExport.LoadMdfFile(experimentStoreId, filename);
             }
             catch (MdfImportExportWrapperException loadException)
             {
@@ -216,7 +216,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             this.CheckExperimentStore(experimentStoreId);
             try
             {
-                this.MdfImportExport.SaveMdfFile(experimentStoreId, resultStoreId, filename, mdfMetaDataResult);
+                MdfImportExport.SaveMdfFile(experimentStoreId, resultStoreId, filename, mdfMetaDataResult);
             }
             catch (MdfImportExportWrapperException saveException)
             {
@@ -248,7 +248,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             this.CheckExperimentStore(experimentStoreId);
             try
             {
-                ILogVariable[] importedLogVariables = this.CsvImport.ImportCSVFile(experimentStoreId, filename);
+                ILogVariable[] importedLogVariables = CsvImport.ImportCSVFile(experimentStoreId, filename);
                 return importedLogVariables;
             }
             catch (Exception e)
@@ -264,7 +264,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
         {
             try
             {
-                this.CsvImport.ExportCSVFile(logVariables, rasterNames, measurementNames, filename, resultName);
+                CsvImport.ExportCSVFile(logVariables, rasterNames, measurementNames, filename, resultName);
             }
             catch (Exception e)
             {
@@ -431,8 +431,8 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             this.sampleTime = double.NaN;
 
             // Wire up instances needed
-            this.MdfImportExport.RpDataLogger = this;
-            this.CsvImport.RpDataLogger = this;
+            MdfImportExport.RpDataLogger = this;
+            CsvImport.RpDataLogger = this;
 
             this.AutomaticCleanUp = true;
             this.MaximumNumberOfOldResults = 10;

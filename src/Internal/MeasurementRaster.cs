@@ -5,7 +5,6 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
     using torneTec.Veos.Common.Libraries.VeosTypes;
     using torneTec.Veos.Common.Libraries.ExperimentationSupportTypes;
     using torneTec.Veos.Common.Components.DataLogger.Exceptions;
-    using torneTec.Veos.Common.Components.DataLogger.Gof;
     using torneTec.Veos.Common.Components.DataLogger.Properties;
 
     /// <summary>

@@ -328,8 +328,10 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             }
         }
 
+        [field: NonSerialized]
         public event BufferResizedHandler OnBufferResized;
 
+        [field: NonSerialized]
         public event BufferResizeHandler OnBufferResize;
 
         /// <summary>

@@ -5,7 +5,6 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal.MetaData
 
     using torneTec.Veos.Common.Components.DataLogger.MetaData;
 
-    using torneTec.Veos.Common.Libraries.WcfTypes.Data;
     using torneTec.Veos.Common.Libraries.VeosTypes;
 
     /// <summary>

@@ -1,0 +1,180 @@
+namespace torneTec.Veos.Common.Components.DataLogger
+{
+    using System;
+    using System.Collections.Generic;
+
+    using torneTec.Veos.Common.Libraries.ExperimentationSupportTypes;
+    using torneTec.Veos.Common.Libraries.VeosTypes;
+
+    /// <summary>
+    /// An element of the data logger tree: it has an id and knows its owner.
+    /// </summary>
+    public interface IDataLoggerBase
+    {
+        Guid Id { get; }
+
+        IDataLoggerBase Owner { get; set; }
+    }
+
+    public interface IExperimentStore : IDataLoggerBase
+    {
+        IResultStore ActiveResultStore { get; }
+
+        IResultStores ResultStores { get; }
+
+        IMeasurementRasters MeasurementRasters { get; }
+
+        void ActivateResultStore(Guid resultStoreId);
+
+        void AssignLogVariable(string rasterName, ILogVariable logVariable);
+
+        void AssignLogVariable(uint rasterId, ILogVariable logVariable);
+    }
+
+    public interface IExperimentStores : IDataLoggerBase, IList<IExperimentStore>
+    {
+        IExperimentStore this[Guid id] { get; }
+
+        IExperimentStore AddNew(Guid experimentStoreId);
+
+        void Remove(Guid id);
+
+        bool RemoveLogVariable(Guid logVariableId);
+
+        bool ContainsKey(Guid experimentStoreId);
+    }
+
+    public interface IResultStore : IDataLoggerBase
+    {
+        DateTime CreatedAt { get; set; }
+
+        bool Persistent { get; set; }
+
+        IVpuDataStores VpuDataStores { get; }
+
+        Guid SimulationId { get; }
+
+        void AssignLogVariable(Guid vpuId, string name, ILogVariable logVariable);
+
+        void RemoveLogVariable(Guid vpuId, uint rasterId, ILogVariable logVariable);
+
+        bool RemoveLogVariable(Guid logVariableId);
+    }
+
+    public interface IResultStores : IDataLoggerBase, IList<IResultStore>
+    {
+        IResultStore this[Guid id] { get; }
+
+        IResultStore AddNew(Guid simulationId);
+
+        IResultStore AddNew(Guid resultStoreId, Guid simulationId);
+
+        bool Remove(Guid id);
+
+        bool RemoveLogVariable(Guid logVariableId);
+
+        bool ContainsKey(Guid resultStoreId);
+    }
+
+    public interface IVpuDataStore : IDataLoggerBase
+    {
+        IMeasurementRasters MeasurementRasters { get; }
+
+        bool RemoveLogVariable(Guid logVariableId);
+    }
+
+    public interface IVpuDataStores : IDataLoggerBase, IList<IVpuDataStore>
+    {
+        IVpuDataStore AddNew(Guid vpuId);
+
+        IVpuDataStore AddNewOrGetExisting(Guid vpuGuid);
+
+        bool Remove(Guid vpuGuid);
+
+        bool RemoveLogVariable(Guid logVariableId);
+
+        IVpuDataStore GetVpuDataStoreByGuid(Guid vpuId);
+
+        bool ContainsKey(Guid vpuGuid);
+    }
+
+    public interface IMeasurementRaster : IDataLoggerBase
+    {
+        string Name { get; }
+
+        ILogVariables LogVariables { get; }
+
+        ISimulatorDataRingBuffer TimeAxisValueStore { get; }
+
+        IVpuDataStore VpuDataStore { get; }
+
+        IExperimentStore ExperimentStore { get; }
+
+        void Initialize(IExtendedVariableDescriptor variable);
+
+        void Initialize(ISimulatorDataRingBuffer ringBuffer);
+
+        void Delete();
+
+        void AddValueToTimeAxis(byte[] value, int startIndex, int size, BaseType type);
+
+        bool RemoveLogVariable(Guid logVariableId);
+    }
+
+    public interface IMeasurementRasters : IDataLoggerBase, IList<IMeasurementRaster>
+    {
+        IMeasurementRaster AddNew(string name);
+
+        IMeasurementRaster AddNewOrGetExisting(string name);
+
+        bool ContainsKey(string name);
+
+        IMeasurementRaster GetMeasurementRasterByName(string name);
+
+        void RemoveMeasurementRasterByName(string name);
+
+        bool RemoveLogVariable(Guid logVariableId);
+    }
+
+    public interface ILogVariable : IDataLoggerBase
+    {
+        IMeasurementRaster MeasurementRaster { get; }
+
+        ISimulatorDataRingBuffer ValueStore { get; }
+
+        void Initialize(IExtendedVariableDescriptor variable);
+
+        void Initialize(ISimulatorDataRingBuffer ringBuffer);
+
+        void AddValueToValueStore(byte[] value, int startIndex, int size, BaseType type);
+
+        void ActivateRingbufferMode();
+
+        void DeactivateRingbufferMode();
+    }
+
+    public interface ILogVariables : IDataLoggerBase, IList<ILogVariable>
+    {
+        ILogVariable AddNew();
+
+        ILogVariable AddNew(Guid guid);
+
+        ILogVariable AddNew(IExtendedVariableDescriptor variableDescriptor);
+
+        bool Remove(Guid logVariableId);
+
+        bool ContainsKey(Guid logVariableId);
+    }
+
+    /// <summary>
+    /// Finds log variables by id in all experiment and result stores.
+    /// </summary>
+    public interface ILogVariablesPlacebo
+    {
+        int Count { get; }
+
+        bool ContainsKey(Guid id);
+
+        ILogVariable this[Guid id] { get; }
+    }
+}

@@ -565,8 +565,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                 {
                     foreach (ExperimentStore experimentStore in this.ExperimentStores)
                     {
-                        experimentStore.ResultStores.Remove(resultStore.Id);
-                        if (this.OnResultStoreDeleted != null)
+                        if (experimentStore.ResultStores.Remove(resultStore.Id) && this.OnResultStoreDeleted != null)
                         {
                             this.OnResultStoreDeleted(resultStore.Id);
                         }
@@ -672,7 +671,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                     this.ActivateExperimentStore(experimentStoreId);
                 }
 
-                var store = this.ActiveExperimentStore;
+                var store = this.ExperimentStores[experimentStoreId];
 
                 // Prepare access to all the data kept in ByteArrayContainer so we can use the embedded serialized data for deserialization
                 var combinedContainerObject = SerializeDeserialize.DeserializeFromByteArray(serializedLogVariable, true);

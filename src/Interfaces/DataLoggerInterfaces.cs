@@ -16,6 +16,9 @@ namespace torneTec.Veos.Common.Components.DataLogger
         IDataLoggerBase Owner { get; set; }
     }
 
+    /// <summary>
+    /// An experiment: live measurement rasters and the results of its simulations.
+    /// </summary>
     public interface IExperimentStore : IDataLoggerBase
     {
         IResultStore ActiveResultStore { get; }
@@ -31,6 +34,9 @@ namespace torneTec.Veos.Common.Components.DataLogger
         void AssignLogVariable(uint rasterId, ILogVariable logVariable);
     }
 
+    /// <summary>
+    /// The experiment stores of the data logger.
+    /// </summary>
     public interface IExperimentStores : IDataLoggerBase, IList<IExperimentStore>
     {
         IExperimentStore this[Guid id] { get; }
@@ -44,6 +50,9 @@ namespace torneTec.Veos.Common.Components.DataLogger
         bool ContainsKey(Guid experimentStoreId);
     }
 
+    /// <summary>
+    /// The result of one simulation run, grouped by VPU.
+    /// </summary>
     public interface IResultStore : IDataLoggerBase
     {
         DateTime CreatedAt { get; set; }
@@ -61,6 +70,9 @@ namespace torneTec.Veos.Common.Components.DataLogger
         bool RemoveLogVariable(Guid logVariableId);
     }
 
+    /// <summary>
+    /// The results of an experiment store; a new result becomes the active one.
+    /// </summary>
     public interface IResultStores : IDataLoggerBase, IList<IResultStore>
     {
         IResultStore this[Guid id] { get; }
@@ -76,6 +88,9 @@ namespace torneTec.Veos.Common.Components.DataLogger
         bool ContainsKey(Guid resultStoreId);
     }
 
+    /// <summary>
+    /// The measurement rasters of one virtual processing unit within a result.
+    /// </summary>
     public interface IVpuDataStore : IDataLoggerBase
     {
         IMeasurementRasters MeasurementRasters { get; }
@@ -83,6 +98,9 @@ namespace torneTec.Veos.Common.Components.DataLogger
         bool RemoveLogVariable(Guid logVariableId);
     }
 
+    /// <summary>
+    /// The VPU stores of a result.
+    /// </summary>
     public interface IVpuDataStores : IDataLoggerBase, IList<IVpuDataStore>
     {
         IVpuDataStore AddNew(Guid vpuId);
@@ -98,6 +116,9 @@ namespace torneTec.Veos.Common.Components.DataLogger
         bool ContainsKey(Guid vpuGuid);
     }
 
+    /// <summary>
+    /// A time axis and the log variables sampled on it.
+    /// </summary>
     public interface IMeasurementRaster : IDataLoggerBase
     {
         string Name { get; }
@@ -121,6 +142,9 @@ namespace torneTec.Veos.Common.Components.DataLogger
         bool RemoveLogVariable(Guid logVariableId);
     }
 
+    /// <summary>
+    /// Measurement rasters, found by name.
+    /// </summary>
     public interface IMeasurementRasters : IDataLoggerBase, IList<IMeasurementRaster>
     {
         IMeasurementRaster AddNew(string name);
@@ -136,6 +160,9 @@ namespace torneTec.Veos.Common.Components.DataLogger
         bool RemoveLogVariable(Guid logVariableId);
     }
 
+    /// <summary>
+    /// A logged signal with the ring buffer that holds its values.
+    /// </summary>
     public interface ILogVariable : IDataLoggerBase
     {
         IMeasurementRaster MeasurementRaster { get; }
@@ -153,6 +180,9 @@ namespace torneTec.Veos.Common.Components.DataLogger
         void DeactivateRingbufferMode();
     }
 
+    /// <summary>
+    /// The log variables of a measurement raster.
+    /// </summary>
     public interface ILogVariables : IDataLoggerBase, IList<ILogVariable>
     {
         ILogVariable AddNew();

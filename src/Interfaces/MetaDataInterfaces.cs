@@ -2,6 +2,9 @@ namespace torneTec.Veos.Common.Components.DataLogger.MetaData
 {
     using System;
 
+    /// <summary>
+    /// Meta data of a result, kept in the text block of its MDF file.
+    /// </summary>
     public interface ISystemDeskMetaDataResult
     {
         string AuthorName { get; set; }
@@ -33,6 +36,9 @@ namespace torneTec.Veos.Common.Components.DataLogger.MetaData
         ISystemDeskMetaDataMeasurementsFolder[] GenerateMeasurementsFolder(int count);
     }
 
+    /// <summary>
+    /// Meta data of the configuration of a result.
+    /// </summary>
     public interface ISystemDeskMetaDataConfiguration
     {
         string AuthorName { get; set; }
@@ -46,6 +52,9 @@ namespace torneTec.Veos.Common.Components.DataLogger.MetaData
         double StopTime { get; set; }
     }
 
+    /// <summary>
+    /// Meta data of the simulation system of a result.
+    /// </summary>
     public interface ISystemDeskMetaDataSimulationSystem
     {
         ISystemDeskMetaDataVpu[] Vpus { get; set; }
@@ -61,6 +70,9 @@ namespace torneTec.Veos.Common.Components.DataLogger.MetaData
         ISystemDeskMetaDataVpu[] GenerateVpus(int count);
     }
 
+    /// <summary>
+    /// Meta data of a virtual processing unit.
+    /// </summary>
     public interface ISystemDeskMetaDataVpu
     {
         string AuthorName { get; set; }
@@ -80,6 +92,9 @@ namespace torneTec.Veos.Common.Components.DataLogger.MetaData
         double Drift { get; set; }
     }
 
+    /// <summary>
+    /// A folder of measurements of a result.
+    /// </summary>
     public interface ISystemDeskMetaDataMeasurementsFolder
     {
         ISystemDeskMetaDataMeasurement[] Measurements { get; set; }
@@ -93,6 +108,9 @@ namespace torneTec.Veos.Common.Components.DataLogger.MetaData
         ISystemDeskMetaDataMeasurement[] GenerateMeasurements(int count);
     }
 
+    /// <summary>
+    /// Meta data of one measured log variable.
+    /// </summary>
     public interface ISystemDeskMetaDataMeasurement
     {
         string Description { get; set; }

@@ -13,6 +13,9 @@ namespace torneTec.Veos.Common.Components.DataLogger
     /// </summary>
     public delegate void BufferResizeHandler(IRingBuffer ringBuffer, int oldSize, int newSize, out int allowedSize);
 
+    /// <summary>
+    /// A buffer of a fixed or growing number of items; in ring buffer mode the oldest items are overwritten.
+    /// </summary>
     public interface IRingBuffer
     {
         int ArraySize { get; }
@@ -38,6 +41,9 @@ namespace torneTec.Veos.Common.Components.DataLogger
         void Delete();
     }
 
+    /// <summary>
+    /// The ring buffer of one simulator variable, read by its base type.
+    /// </summary>
     public interface ISimulatorDataRingBuffer : IRingBuffer
     {
         IExtendedVariableDescriptor Variable { get; }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using torneTec.Veos.Common.Libraries.VeosTypes;
 using Xunit;
 
@@ -28,11 +29,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Tests
 
             for (int i = 0; i < samples; i++)
             {
-                raster.AddValueToTimeAxis(BitConverter.GetBytes(i * 0.1), 0, 8, BaseType.Float64);
-                foreach (ILogVariable logVariable in raster.LogVariables)
-                {
-                    logVariable.AddValueToValueStore(new byte[8], 0, 8, logVariable.ValueStore.Variable.BaseType);
-                }
+                Host.Log(raster, i * 0.1, raster.LogVariables.Select(logVariable => (logVariable, new byte[8])).ToArray());
             }
 
             return raster;

@@ -4,7 +4,6 @@ namespace torneTec.Veos.Common.Libraries.ExperimentationSupportTypes
 {
     using System;
     using System.Collections.Generic;
-    using System.Linq;
 
     using torneTec.Veos.Common.Libraries.VeosTypes;
 
@@ -172,18 +171,9 @@ namespace torneTec.Veos.Common.Libraries.ExperimentationSupportTypes
             this.coefficients = coefficients;
         }
 
-        /// <summary>
-        /// Gets the real roots of the polynomial.
-        /// </summary>
-        public double[] RealRoots
+        public double[] Coefficients
         {
-            get
-            {
-                return new MathNet.Numerics.Polynomial(coefficients).Roots()
-                    .Where(root => Math.Abs(root.Imaginary) < 1e-9)
-                    .Select(root => root.Real)
-                    .ToArray();
-            }
+            get { return coefficients; }
         }
 
         public double Evaluate(double x)

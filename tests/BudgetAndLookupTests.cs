@@ -1,5 +1,6 @@
 using System;
 using torneTec.Veos.Common.Components.DataLogger.Exceptions;
+using torneTec.Veos.Common.Components.DataLogger.Internal;
 using torneTec.Veos.Common.Libraries.VeosTypes;
 using Xunit;
 
@@ -24,6 +25,28 @@ namespace torneTec.Veos.Common.Components.DataLogger.Tests
             dataLogger.DataLoggerBufferSize = 2;
             Assert.Equal(2, dataLogger.DataLoggerBufferSize);
             Assert.Throws<OutOfMemoryException>(() => dataLogger.CreateSimulatorDataRingBuffer(Host.Variable(BaseType.Float64), 100000));
+        }
+
+        [Fact]
+        public void MemoryFreedByTheCleanUpGoesToTheGrowingBuffer()
+        {
+            dataLogger.DataLoggerBufferSize = 1;
+            ISimulatorDataRingBuffer freed = dataLogger.CreateSimulatorDataRingBuffer(Host.Variable(BaseType.Float64), 100000);
+            ISimulatorDataRingBuffer growing = dataLogger.CreateSimulatorDataRingBuffer(Host.Variable(BaseType.Float64));
+            growing.RingBufferMode = false;
+            SimulatorDataRingBufferFactory.Instance.OnCleanUp += () =>
+            {
+                SimulatorDataRingBufferFactory.Instance.UnregisterSimulatorDataRingBuffer(freed);
+                return freed.ByteCount;
+            };
+
+            // 25600 items fit the budget; the next one asks to double the array.
+            for (int i = 0; i <= 25600; i++)
+            {
+                growing.Put(BitConverter.GetBytes((double)i), 0, 8, BaseType.Float64);
+            }
+
+            Assert.Equal(51200, growing.ArraySize);
         }
 
         [Fact]

@@ -41,7 +41,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Tests
         [Fact]
         public void BlocksBecomeRastersNamedByTheirLastComment()
         {
-            string file = Write("engine.csv", "# ignored", "# Time, \"Vehicle speed\", Throttle", "0, 1.5, 2e1", "0.5;3", "1.0\t5 6", "", "# Time", "0, 7", "2, 8");
+            string file = Write("engine.csv", "# ignored", "# Time, \"Vehicle speed\", Throttle", "0, 1.5, 2e1", ",;,", "0.5;3", "1.0\t5 6", "", "# Time", "0, 7", "2, 8");
             CultureInfo culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
             ILogVariable[] imported;
@@ -94,6 +94,31 @@ namespace torneTec.Veos.Common.Components.DataLogger.Tests
             Assert.Equal(Values(scaled.ValueStore), Values(imported[0].ValueStore));
             Assert.Equal(Values(plain.ValueStore), Values(imported[1].ValueStore));
             Assert.Equal(Values(raster.TimeAxisValueStore), Values(imported[0].MeasurementRaster.TimeAxisValueStore));
+        }
+
+        [Fact]
+        public void RastersOfTheSameNameAreExportedWithTheirOwnTimeAxes()
+        {
+            IResultStore result = dataLogger.ActiveExperimentStore.ResultStores.AddNew(Guid.NewGuid());
+            ILogVariable[] exported = new ILogVariable[2];
+            for (int v = 0; v < exported.Length; v++)
+            {
+                IMeasurementRaster raster = result.VpuDataStores.AddNew(Guid.NewGuid()).MeasurementRasters.AddNew("0");
+                raster.Initialize(Host.Variable(BaseType.Float64));
+                exported[v] = raster.LogVariables.AddNew(Host.Variable(BaseType.Float64));
+                for (int i = 0; i <= v; i++)
+                {
+                    Host.Log(raster, v + i * 0.5, (exported[v], BitConverter.GetBytes(i * 10.0)));
+                }
+            }
+
+            string file = Path.Combine(folder, "rasters.csv");
+            dataLogger.ExportCsvFile(exported, exported.ToDictionary(v => v, v => "0"), exported.ToDictionary(v => v, v => "Signal"), file, "Result 1");
+            ILogVariable[] imported = dataLogger.ImportCsvFile(storeId, file);
+
+            Assert.NotSame(imported[0].MeasurementRaster, imported[1].MeasurementRaster);
+            Assert.Equal(new[] { 1, 1.5 }, Values(imported[1].MeasurementRaster.TimeAxisValueStore));
+            Assert.Equal(new[] { 0.0, 10 }, Values(imported[1].ValueStore));
         }
 
         [Fact]

@@ -28,14 +28,14 @@ namespace torneTec.Veos.Common.Components.DataLogger.Tests
             IMeasurementRasters rastersA = result.VpuDataStores.AddNew(vpuA).MeasurementRasters;
             IMeasurementRasters rastersB = result.VpuDataStores.AddNew(vpuB).MeasurementRasters;
             ILogVariable scaled = Variable(rastersA, "0", BaseType.Int16, new LinearScaling(0.5, 1));
-            ILogVariable plain = Variable(rastersA, "0", BaseType.Float32, null);
+            ILogVariable rational = Variable(rastersA, "0", BaseType.Float32, new RationalScaling(new RationalFunction(new Polynomial(new[] { 1.0, 2, 1 }), new Polynomial(new[] { 2.0, 1 }))));
             ILogVariable table = Variable(rastersA, "1", BaseType.UInt8, new LookupTableScaling(new[] { new XYValue(0, 0), new XYValue(10, 100) }));
             ILogVariable flag = Variable(rastersB, "2", BaseType.Boolean, null);
             ILogVariable wide = Variable(rastersB, "2", BaseType.UInt64, null);
-            signals = new[] { scaled, plain, table, flag, wide };
+            signals = new[] { scaled, rational, table, flag, wide };
             for (int i = 0; i < 4; i++)
             {
-                Host.Log(rastersA[0], i * 0.1, (scaled, BitConverter.GetBytes((short)(i - 2))), (plain, BitConverter.GetBytes(i * 1.5f)));
+                Host.Log(rastersA[0], i * 0.1, (scaled, BitConverter.GetBytes((short)(i - 2))), (rational, BitConverter.GetBytes(i * 1.5f)));
                 Host.Log(rastersA[1], i * 0.2, (table, new[] { (byte)(i * 3) }));
                 Host.Log(rastersB[0], i * 0.3, (flag, BitConverter.GetBytes(i % 2 == 0)), (wide, BitConverter.GetBytes(ulong.MaxValue - (ulong)i)));
             }
@@ -154,6 +154,31 @@ namespace torneTec.Veos.Common.Components.DataLogger.Tests
                 AssertSameValues(signals[i].ValueStore, loaded.ValueStore);
                 AssertSameValues(signals[i].MeasurementRaster.TimeAxisValueStore, loaded.MeasurementRaster.TimeAxisValueStore);
             }
+        }
+
+        [Fact]
+        public void EmptyRastersAndResultsWithoutFoldersAreSaved()
+        {
+            IResultStore empty = dataLogger.ExperimentStores[sourceId].ResultStores.AddNew(Guid.NewGuid());
+            ILogVariable unlogged = Variable(empty.VpuDataStores.AddNew(vpuA).MeasurementRasters, "0", BaseType.Int32, null);
+            ISystemDeskMetaDataResult metaData = dataLogger.CreateSystemDeskMetaDataResult();
+            metaData.Id = empty.Id;
+            metaData.MeasurementsFolder = metaData.GenerateMeasurementsFolder(1);
+            metaData.MeasurementsFolder[0].Measurements = metaData.MeasurementsFolder[0].GenerateMeasurements(1);
+            metaData.MeasurementsFolder[0].Measurements[0].LogVariableId = unlogged.Id;
+            metaData.MeasurementsFolder[0].Measurements[0].VpuId = vpuA;
+            string emptyFile = Path.Combine(folder, "empty.mf4");
+            dataLogger.SaveMdfFile(sourceId, empty.Id, emptyFile, metaData);
+            IExperimentStore target = dataLogger.CreateExperimentStore(targetId);
+
+            dataLogger.LoadMdfFile(targetId, Guid.NewGuid(), emptyFile);
+
+            IMeasurementRaster loaded = target.ActiveResultStore.VpuDataStores[0].MeasurementRasters[0];
+            Assert.Equal(0, loaded.TimeAxisValueStore.NumberOfItems);
+            Assert.Equal(0, Assert.Single(loaded.LogVariables).ValueStore.NumberOfItems);
+
+            metaData.MeasurementsFolder = metaData.GenerateMeasurementsFolder(0);
+            dataLogger.SaveMdfFile(sourceId, result.Id, emptyFile, metaData);
         }
 
         [Fact]

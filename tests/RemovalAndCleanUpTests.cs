@@ -62,6 +62,11 @@ namespace torneTec.Veos.Common.Components.DataLogger.Tests
             dataLogger.RemoveLogVariable(logged.LogVariables[0].Id);
             Assert.Empty(result.VpuDataStores[0].MeasurementRasters);
             Assert.Equal(0, dataLogger.LogVariables.Count);
+
+            IMeasurementRaster named = Raster(store.MeasurementRasters, "named", 1, BaseType.Int8);
+            store.MeasurementRasters.RemoveMeasurementRasterByName("named");
+            Assert.False(store.MeasurementRasters.ContainsKey("named"));
+            Assert.Null(named.TimeAxisValueStore);
         }
 
         [Fact]
@@ -87,6 +92,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Tests
             IMeasurementRaster live = Raster(store.MeasurementRasters, "live", 5, BaseType.Float32, BaseType.UInt32);
             IResultStore result = store.ResultStores.AddNew(Guid.NewGuid());
             IMeasurementRaster logged = Raster(result.VpuDataStores.AddNew(Guid.NewGuid()).MeasurementRasters, "logged", 3, BaseType.Float64);
+            IMeasurementRaster idle = Raster(store.MeasurementRasters, "idle", 0, BaseType.Int32);
             ILogVariable marked = live.LogVariables[0];
             ILogVariable kept = live.LogVariables[1];
 
@@ -99,6 +105,9 @@ namespace torneTec.Veos.Common.Components.DataLogger.Tests
             Assert.Equal(5, live.TimeAxisValueStore.ArraySize);
             Assert.Equal(3, logged.LogVariables[0].ValueStore.ArraySize);
             Assert.Equal(3, logged.TimeAxisValueStore.ArraySize);
+
+            Host.Log(idle, 0.5, (idle.LogVariables[0], BitConverter.GetBytes(7)));
+            Assert.Equal(7, idle.LogVariables[0].ValueStore.GetInt32(0));
         }
 
         [Fact]

@@ -1,4 +1,8 @@
 using System;
+using System.IO;
+using System.IO.Compression;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using torneTec.Veos.Common.Libraries.VeosTypes;
 using Xunit;
 
@@ -41,6 +45,27 @@ namespace torneTec.Veos.Common.Components.DataLogger.Tests
 
             Assert.Empty(dataLogger.SerializeLogVariable(Guid.NewGuid()));
             Assert.Equal(Guid.Empty, dataLogger.DeserializeLogVariable(storeId, new byte[] { 1, 2, 3 }));
+
+            MemoryStream foreignBytes = new MemoryStream();
+            using (GZipStream compressor = new GZipStream(foreignBytes, CompressionMode.Compress))
+            {
+                new BinaryFormatter().Serialize(compressor, new ForeignObject());
+            }
+
+            Assert.Equal(Guid.Empty, dataLogger.DeserializeLogVariable(storeId, foreignBytes.ToArray()));
+            Assert.False(ForeignObject.Created);
+        }
+
+        [Serializable]
+        private sealed class ForeignObject
+        {
+            public static bool Created;
+
+            [OnDeserialized]
+            private void OnDeserialized(StreamingContext context)
+            {
+                Created = true;
+            }
         }
     }
 }

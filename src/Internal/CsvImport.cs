@@ -249,9 +249,9 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
         }
 
         /// <summary>
-        /// Writes one block per raster name with a commented header. Variables whose raster Name is
-        /// the same are grouped, and the order of the blocks follows dictionary order, not the
-        /// input order.
+        /// Writes one block per measurement raster with a commented header. Variables of the same
+        /// raster are grouped, and the order of the blocks follows dictionary order, not the input
+        /// order.
         /// </summary>
         public static void ExportCSVFile(ILogVariable[] logVariables, IDictionary<ILogVariable, string> rasterNames, IDictionary<ILogVariable, string> measurementNames, string filename, string resultName)
         {
@@ -278,12 +278,12 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             }
 
             // Filter with same measurement raster id
-            IDictionary<string, IList<ILogVariable>> dataLoggerDatasSameRaster = new Dictionary<string, IList<ILogVariable>>();
+            IDictionary<IMeasurementRaster, IList<ILogVariable>> dataLoggerDatasSameRaster = new Dictionary<IMeasurementRaster, IList<ILogVariable>>();
             foreach (ILogVariable varIndex in logVariables)
             {
-                // Grouping uses the raster's Name, so two distinct rasters with the same name end
-                // up in one block sharing the first variable's time axis.
-                string measurementRasterId = varIndex.MeasurementRaster.Name;
+                // Grouping uses the raster itself, so two distinct rasters with the same name keep
+                // their own blocks and time axes.
+                IMeasurementRaster measurementRasterId = varIndex.MeasurementRaster;
                 if (dataLoggerDatasSameRaster.ContainsKey(measurementRasterId))
                 {
                     dataLoggerDatasSameRaster[measurementRasterId].Add(varIndex);
@@ -361,20 +361,23 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                             line.Append("# X-axis");
                             foreach (ILogVariable logVariable in logVariableValues)
                             {
-                                // A variable without a measurement name adds no header entry but
-                                // still adds a value column, so the header can fall out of step
-                                // with the data.
+                                // A variable without a measurement name gets an empty name, which
+                                // keeps the header in step with the value columns.
                                 if (measurementNames.ContainsKey(logVariable))
                                 {
                                     line.AppendFormat(", \"{0}\"", measurementNames[logVariable]);
+                                }
+                                else
+                                {
+                                    line.Append(", \"\"");
                                 }
                             }
                             swOutput.WriteLine(line.ToString());
 
                             IMeasurementRaster measurementRaster = logVariableValues[0].MeasurementRaster;
                             // The row count follows the first variable's time axis. Shorter value
-                            // stores just leave their columns out, so such rows have fewer values
-                            // and the importer fills them from the previous row.
+                            // stores repeat their last value, as the importer does for missing
+                            // values, so later columns do not shift.
                             int points = measurementRaster.TimeAxisValueStore.NumberOfItems;
                             // output all x/y values
                             for (int idP = 0; idP < points; idP++)
@@ -384,11 +387,12 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                                 foreach (ILogVariable logVariable in logVariableValues)
                                 {
                                     //only if values are available
-                                    if (logVariable.ValueStore.NumberOfItems > idP)
+                                    int numberOfItems = logVariable.ValueStore.NumberOfItems;
+                                    if (numberOfItems > 0)
                                     {
                                         // Physical values are written, so re-importing gives
                                         // scaled values with a 1:1 scaling.
-                                        line.AppendFormat(", {0}", logVariable.ValueStore.GetPhysicalValue(idP).ToString(formatProvider));
+                                        line.AppendFormat(", {0}", logVariable.ValueStore.GetPhysicalValue(Math.Min(idP, numberOfItems - 1)).ToString(formatProvider));
                                     }
                                 }
                                 swOutput.WriteLine(line.ToString());
@@ -443,8 +447,9 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                     }
                 }
             }
-            // Fill in values for "n-a" (some last values missing)
-            if (previousValues != null && previousValues.Length > values.Count)
+            // Fill in values for "n-a" (some last values missing). A line of separators only
+            // stays empty, so the caller skips it.
+            if (previousValues != null && values.Count > 0 && previousValues.Length > values.Count)
             {
                 for (int index = values.Count; index < previousValues.Length; index++)
                 {

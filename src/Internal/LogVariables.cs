@@ -61,8 +61,12 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
         /// <returns>The new object.</returns>
         public ILogVariable AddNew(Guid guid)
         {
+            // Null, as from AddNew, when no data logger owns this collection.
             var result = (LogVariable)AddNew();
-            result.Id = guid;
+            if (result != null)
+            {
+                result.Id = guid;
+            }
 
             return result;
         }

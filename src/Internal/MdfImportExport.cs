@@ -274,8 +274,8 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             else if (scaling is RationalScaling)
             {
                 RationalScaling rationalScaling = scaling as RationalScaling;
-                double[] inVal = rationalScaling.RationalFunction.Numerator.RealRoots;
-                double[] outVal = rationalScaling.RationalFunction.Denominator.RealRoots;
+                double[] inVal = rationalScaling.RationalFunction.Numerator.Coefficients;
+                double[] outVal = rationalScaling.RationalFunction.Denominator.Coefficients;
                 MdfRationalScaling mdfRationalScaling = new MdfRationalScaling(inVal, outVal);
 
                 mdfScaling.ScalingData = new MdfRationalScaling[1];
@@ -402,8 +402,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                     try
                     {
                         // A signal whose buffer cannot be built, for example because of a cast
-                        // failure or missing data, is skipped. It gets no measurement and is not
-                        // returned.
+                        // failure, is skipped. It gets no measurement and is not returned.
                         logVariable.Initialize(MdfSignalDataToRingBuffer(signalData));
                     }
                     catch (Exception)
@@ -459,11 +458,11 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                 // A file without a header date gets a name based on the time of loading instead.
                 if (data.DateAndTime != null)
                 {
-                    systemDeskMetaDataResult.Name = string.Format(cultureInfo.DateTimeFormat, Resources.EntityNameResultLoaded, data.DateAndTime.Value.ToString());
+                    systemDeskMetaDataResult.Name = string.Format(cultureInfo.DateTimeFormat, Resources.EntityNameResultLoaded, data.DateAndTime.Value.ToString(cultureInfo));
                 }
                 else
                 {
-                    systemDeskMetaDataResult.Name = string.Format(cultureInfo.DateTimeFormat, Resources.EntityNameResultLoadedAt, DateTime.Now.ToString());
+                    systemDeskMetaDataResult.Name = string.Format(cultureInfo.DateTimeFormat, Resources.EntityNameResultLoadedAt, DateTime.Now.ToString(cultureInfo));
                 }
             }
 
@@ -610,9 +609,11 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                                     }
                                     catch (Exception)
                                     {
-                                        // On failure the measurement is neither added to the
-                                        // folder nor counted. The next signal is then paired with
-                                        // the same Measurements slot.
+                                        // On failure the log variable is removed again and the
+                                        // measurement is dropped from the folder, but its slot is
+                                        // counted, so the next signal keeps its own measurement.
+                                        measurementRaster.LogVariables.Remove(logVariable.Id);
+                                        signalDataIndex++;
                                         continue;
                                     }
                                 }
@@ -675,11 +676,11 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
         {
             variable.BaseType = DataLoggerHelper.MdfDataTypeToBaseType(dataObject.DataType);
             object[] data = dataObject.Data;
-            // Throws if Data is null, as SaveMdfFile leaves it for empty buffers. The callers
-            // above catch this for signals.
-            int dataLength = data.Length;
-            // Capacity equals the sample count, so all samples fit and none is overwritten.
-            var ringBuffer = new SimulatorDataRingBuffer(variable, dataLength, dataLength);
+            // Data is null for a buffer that was empty when SaveMdfFile wrote it.
+            int dataLength = data == null ? 0 : data.Length;
+            // Capacity equals the sample count, so all samples fit and none is overwritten. An
+            // empty buffer still gets the one item a ring buffer needs at least.
+            var ringBuffer = new SimulatorDataRingBuffer(variable, Math.Max(dataLength, 1), Math.Max(dataLength, 1));
             switch (dataObject.DataType)
             {
                 case MdfDataType.Boolean:
@@ -816,12 +817,16 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
         private static ISystemDeskMetaDataMeasurement DetermineMetaDataMeasurement(ISystemDeskMetaDataResult mdfMetaDataResult, Guid logVariableId)
         {
             ISystemDeskMetaDataMeasurement activeSystemDeskMeasurement = null;
-            // Only the first folder's Measurements is checked for null. The other folders are
-            // walked without that check.
-            if (mdfMetaDataResult != null && mdfMetaDataResult.MeasurementsFolder != null && mdfMetaDataResult.MeasurementsFolder[0].Measurements != null)
+            // Folders that are null or have no Measurements are skipped.
+            if (mdfMetaDataResult != null && mdfMetaDataResult.MeasurementsFolder != null)
             {
                 foreach (ISystemDeskMetaDataMeasurementsFolder measurementsFolder in mdfMetaDataResult.MeasurementsFolder)
                 {
+                    if (measurementsFolder == null || measurementsFolder.Measurements == null)
+                    {
+                        continue;
+                    }
+
                     foreach (ISystemDeskMetaDataMeasurement metaDataMeasurement in measurementsFolder.Measurements)
                     {
                         if (metaDataMeasurement != null && metaDataMeasurement.LogVariableId == logVariableId)

@@ -119,6 +119,8 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                 }
             }
 
+            // Deleting unregisters the time axis buffer from the factory.
+            measurementRaster?.Delete();
             Remove(measurementRaster);
         }
 

@@ -104,16 +104,18 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
         public void Minimize()
         {
             // A full buffer at maximum size is left alone; otherwise the array shrinks to
-            // NumberOfItems, e.g. length 8 holding 5 items becomes length 5.
+            // NumberOfItems, e.g. length 8 holding 5 items becomes length 5. An empty buffer keeps
+            // one slot, so Put can still grow it by doubling.
             if (NumberOfItems < maximumNumberOfItems)
             {
                 int oldSize = valueBuffer.Length;
-                if (oldSize > NumberOfItems)
+                int newSize = Math.Max(NumberOfItems, 1);
+                if (oldSize > newSize)
                 {
-                    Array.Resize(ref valueBuffer, NumberOfItems);
+                    Array.Resize(ref valueBuffer, newSize);
                     if (OnBufferResized != null)
                     {
-                        OnBufferResized(this, oldSize, NumberOfItems);
+                        OnBufferResized(this, oldSize, newSize);
                     }
                 }
             }
@@ -239,11 +241,10 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                     Array.Resize(ref valueBuffer, allowedNewSize);
                 }
                 
-                if (OnBufferResized != null)
+                if (OnBufferResized != null && allowedNewSize > oldSize)
                 {
-                    // Reports the proposed size, not allowedNewSize, even when a handler reduced
-                    // it.
-                    OnBufferResized(this, oldSize, newSize);
+                    // Reports the size the array really got, and only when it grew.
+                    OnBufferResized(this, oldSize, allowedNewSize);
                 }
             }
 

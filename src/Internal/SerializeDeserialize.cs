@@ -1,6 +1,12 @@
+using System;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+
+using torneTec.Veos.Common.Libraries.ExperimentationSupportTypes;
+using torneTec.Veos.Common.Libraries.VeosTypes;
 
 namespace torneTec.Veos.Common.Components.DataLogger.Internal
 {
@@ -56,7 +62,9 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             MemoryStream stream = null;
             try
             {
-                var formatter = new BinaryFormatter();
+                // Only the types a serialized log variable is made of are bound, so foreign bytes
+                // cannot make the formatter create any other type.
+                var formatter = new BinaryFormatter { Binder = new LogVariableBinder() };
 
                 // if compressed equals true, decompress stream.
                 if (compressed)
@@ -129,6 +137,38 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             decompressionStream.Close();
 
             return outStream.ToArray();
+        }
+
+        /// <summary>
+        /// Binds the types of this component and of the host's type and variable descriptor
+        /// libraries, primitives, strings and Guids, and arrays and generics made of them only.
+        /// </summary>
+        private sealed class LogVariableBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsAllowed(type))
+                {
+                    throw new SerializationException("The type " + typeName + " is not part of a log variable.");
+                }
+
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+
+                return type.GetGenericArguments().All(IsAllowed)
+                    && (type.IsPrimitive || type == typeof(string) || type == typeof(Guid)
+                        || type.Assembly == typeof(SerializeDeserialize).Assembly
+                        || type.Assembly == typeof(ExtendedVariableDescriptor).Assembly
+                        || type.Assembly == typeof(BaseType).Assembly);
+            }
         }
     }
 }

@@ -312,6 +312,8 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                 if (CalculateByteDifference(ringBufferLocal, requestedNumberOfItems) > maxAllowedMemoryChunk)
                 {
                     CleanUp(CalculateMaxAllowance(CalculateByteDifference(ringBufferLocal, requestedNumberOfItems)));
+                    // The freed memory is shared again among the buffers still to resize.
+                    maxAllowedMemoryChunk = (maximumByteCount - OverallByteCount) / Math.Max(1, ringbuffersInResizeMode);
                 }
 
                 if (CalculateByteDifference(ringBufferLocal, requestedNumberOfItems) > maxAllowedMemoryChunk)

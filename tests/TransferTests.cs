@@ -1,8 +1,6 @@
 using System;
-using System.IO;
-using System.IO.Compression;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Formatters.Binary;
+using torneTec.Veos.Common.Components.DataLogger.Internal;
 using torneTec.Veos.Common.Libraries.VeosTypes;
 using Xunit;
 
@@ -46,13 +44,8 @@ namespace torneTec.Veos.Common.Components.DataLogger.Tests
             Assert.Empty(dataLogger.SerializeLogVariable(Guid.NewGuid()));
             Assert.Equal(Guid.Empty, dataLogger.DeserializeLogVariable(storeId, new byte[] { 1, 2, 3 }));
 
-            MemoryStream foreignBytes = new MemoryStream();
-            using (GZipStream compressor = new GZipStream(foreignBytes, CompressionMode.Compress))
-            {
-                new BinaryFormatter().Serialize(compressor, new ForeignObject());
-            }
-
-            Assert.Equal(Guid.Empty, dataLogger.DeserializeLogVariable(storeId, foreignBytes.ToArray()));
+            byte[] foreignBytes = SerializeDeserialize.SerializeToByteArray(new ForeignObject(), true);
+            Assert.Equal(Guid.Empty, dataLogger.DeserializeLogVariable(storeId, foreignBytes));
             Assert.False(ForeignObject.Created);
         }
 

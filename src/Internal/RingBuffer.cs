@@ -239,12 +239,12 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                     // If handlers allowed no growth the array keeps its size and the full-buffer
                     // branch below overwrites the oldest item.
                     Array.Resize(ref valueBuffer, allowedNewSize);
-                }
-                
-                if (OnBufferResized != null && allowedNewSize > oldSize)
-                {
+
                     // Reports the size the array really got, and only when it grew.
-                    OnBufferResized(this, oldSize, allowedNewSize);
+                    if (OnBufferResized != null)
+                    {
+                        OnBufferResized(this, oldSize, allowedNewSize);
+                    }
                 }
             }
 

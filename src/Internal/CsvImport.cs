@@ -279,19 +279,19 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
 
             // Filter with same measurement raster id
             IDictionary<IMeasurementRaster, IList<ILogVariable>> dataLoggerDatasSameRaster = new Dictionary<IMeasurementRaster, IList<ILogVariable>>();
-            foreach (ILogVariable varIndex in logVariables)
+            foreach (ILogVariable logVariable in logVariables)
             {
                 // Grouping uses the raster itself, so two distinct rasters with the same name keep
                 // their own blocks and time axes.
-                IMeasurementRaster measurementRasterId = varIndex.MeasurementRaster;
-                if (dataLoggerDatasSameRaster.ContainsKey(measurementRasterId))
+                IMeasurementRaster measurementRaster = logVariable.MeasurementRaster;
+                if (dataLoggerDatasSameRaster.ContainsKey(measurementRaster))
                 {
-                    dataLoggerDatasSameRaster[measurementRasterId].Add(varIndex);
+                    dataLoggerDatasSameRaster[measurementRaster].Add(logVariable);
                 }
                 else
                 {
-                    IList<ILogVariable> logVariablesValue = new List<ILogVariable>() { varIndex };
-                    dataLoggerDatasSameRaster.Add(measurementRasterId, logVariablesValue);
+                    IList<ILogVariable> logVariablesValue = new List<ILogVariable>() { logVariable };
+                    dataLoggerDatasSameRaster.Add(measurementRaster, logVariablesValue);
                 }
             }
             // export in csv here

@@ -639,19 +639,19 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
 
             // Get required log variable data
             var logVariable = this.LogVariables[logVariableId];
-            var rasterId = logVariable.MeasurementRaster;
-            var buffer = rasterId.TimeAxisValueStore;
-            var rasterName = rasterId.Name;
+            var raster = logVariable.MeasurementRaster;
+            var buffer = raster.TimeAxisValueStore;
+            var rasterName = raster.Name;
 
             // Serialize each container and pack them together into a combined ByteArrayContainer
             var logVarBytes = SerializeDeserialize.SerializeToByteArray(logVariable, true);
             var timeAxisBufferBytes = SerializeDeserialize.SerializeToByteArray(buffer, true);
-            var rasterIdBytes = SerializeDeserialize.SerializeToByteArray(rasterName, true);
+            var rasterNameBytes = SerializeDeserialize.SerializeToByteArray(rasterName, true);
             var combinedContainer = new ByteArrayContainer
             {
                 LogVariableData = logVarBytes,
                 TimeAxisBufferData = timeAxisBufferBytes,
-                RasterIdData = rasterIdBytes
+                RasterIdData = rasterNameBytes
             };
 
             // Serialize the ByteArrayContainer too and pass back the result
@@ -684,10 +684,10 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                 var timeAxisBufferObject = SerializeDeserialize.DeserializeFromByteArray(combinedContainer.TimeAxisBufferData, true);
                 var timeAxisBuffer = timeAxisBufferObject as SimulatorDataRingBuffer;
 
-                var rasterIdObject = SerializeDeserialize.DeserializeFromByteArray(combinedContainer.RasterIdData, true);
-                var rasterName = rasterIdObject as string;
+                var rasterNameObject = SerializeDeserialize.DeserializeFromByteArray(combinedContainer.RasterIdData, true);
+                var rasterName = rasterNameObject as string;
 
-                // Add the restored logvar to the correct raster using the guid we just got
+                // Add the restored logvar to the correct raster using the name we just got
                 store.AssignLogVariable(rasterName, logVariable);
 
                 // Initialize timeaxisvaluestore from raster with deserialized buffer if not exists yet

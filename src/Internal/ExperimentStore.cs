@@ -58,8 +58,8 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
         {
 
             // Determine the DataLogger object and lock it over the fill time of this method
-            var catchErrorsAtThisPoint = DataLoggerHelper.FindDataLogger(this);
-            lock (catchErrorsAtThisPoint.LockObject)
+            var dataLogger = DataLoggerHelper.FindDataLogger(this);
+            lock (dataLogger.LockObject)
             {
                 // Create a new measurement raster, if not there already
                 if (!this.MeasurementRasters.ContainsKey(rasterName))

@@ -361,14 +361,14 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
         {
             if (OnCleanUp != null)
             {
-                int val = 0;
-                int valOfOne;
+                int freedByteCount = 0;
+                int freedByOneCleanUp;
                 do
                 {
-                    valOfOne = OnCleanUp();
-                    val += valOfOne;
+                    freedByOneCleanUp = OnCleanUp();
+                    freedByteCount += freedByOneCleanUp;
                 }
-                while (valOfOne > 0 && val < byteCount);
+                while (freedByOneCleanUp > 0 && freedByteCount < byteCount);
             }
         }
 

@@ -206,9 +206,8 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                                                 xVariableDescriptor.TargetSymbolName = Properties.Resources.TimeAxisName;
                                                 xVariableDescriptor.BaseType = BaseType.FLOAT64;
 
-                                                IExtendedVariableDescriptor xResult = xVariableDescriptor;
                                                 // This will create a new TimeAxisValueStore instance
-                                                logVariable.MeasurementRaster.Initialize(xResult);
+                                                logVariable.MeasurementRaster.Initialize(xVariableDescriptor);
                                                 // Turned off like the value stores, so long imports
                                                 // keep every time point.
                                                 logVariable.MeasurementRaster.TimeAxisValueStore.RingBufferMode = false;

@@ -248,8 +248,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             this.CheckExperimentStore(experimentStoreId);
             try
             {
-                ILogVariable[] importedLogVariables = CsvImport.ImportCSVFile(experimentStoreId, filename);
-                return importedLogVariables;
+                return CsvImport.ImportCSVFile(experimentStoreId, filename);
             }
             catch (Exception e)
             {
@@ -470,14 +469,14 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                 {
                     if (measurementRaster.TimeAxisValueStore != null)
                     {
-                        ((IRingBuffer)measurementRaster.TimeAxisValueStore).Minimize();
+                        measurementRaster.TimeAxisValueStore.Minimize();
                     }
 
                     foreach (ILogVariable logVariable in measurementRaster.LogVariables)
                     {
                         if (logVariable.ValueStore != null)
                         {
-                            ((IRingBuffer)logVariable.ValueStore).Minimize();
+                            logVariable.ValueStore.Minimize();
                         }
                     }
                 }
@@ -491,14 +490,14 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                         {
                             if (measurementRaster.TimeAxisValueStore != null)
                             {
-                                ((IRingBuffer)measurementRaster.TimeAxisValueStore).Minimize();
+                                measurementRaster.TimeAxisValueStore.Minimize();
                             }
 
                             foreach (ILogVariable logVariable in measurementRaster.LogVariables)
                             {
                                 if (logVariable.ValueStore != null)
                                 {
-                                    ((IRingBuffer)logVariable.ValueStore).Minimize();
+                                    logVariable.ValueStore.Minimize();
                                 }
                             }
                         }
@@ -655,8 +654,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             };
 
             // Serialize the ByteArrayContainer too and pass back the result
-            var serializedBytes = SerializeDeserialize.SerializeToByteArray(combinedContainer, true);
-            return serializedBytes;
+            return SerializeDeserialize.SerializeToByteArray(combinedContainer, true);
         }
 
         /// <inheritdoc/>

@@ -118,7 +118,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
         {
             if (this.ValueStore != null)
             {
-                ((IRingBuffer)this.ValueStore).RingBufferMode = true;
+                this.ValueStore.RingBufferMode = true;
             }
         }
 
@@ -129,7 +129,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
         {
             if (this.ValueStore != null)
             {
-                ((IRingBuffer)this.ValueStore).RingBufferMode = false;
+                this.ValueStore.RingBufferMode = false;
             }
         }
 

@@ -356,7 +356,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             // deserialization gave null.
             LoadMdfData(mdfData, ref mdfMetaDataResult, resultStore, isNewResult);
 
-            ((SystemDeskMetaDataResult)mdfMetaDataResult).IsSystemDeskResult = true;
+            mdfMetaDataResult.IsSystemDeskResult = true;
             return mdfMetaDataResult;
         }
 
@@ -656,8 +656,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                 UnitString = signalData.PhysicalUnit,
                 DisplayName = signalData.SignalName
             };
-            ISimulatorDataRingBuffer ringBuffer = MdfDataObjectToRingBuffer(signalData.DataObject, variable);
-            return ringBuffer;
+            return MdfDataObjectToRingBuffer(signalData.DataObject, variable);
         }
 
         private static ISimulatorDataRingBuffer MdfXAxisDataToRingBuffer(MdfXAxisData xAxisData)
@@ -668,8 +667,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                 Scaling = MdfScalingToSDScaling(xAxisData.Scaling),
                 UnitString = xAxisData.PhysicalUnit
             };
-            ISimulatorDataRingBuffer ringBuffer = MdfDataObjectToRingBuffer(xAxisData.DataObject, variable);
-            return ringBuffer;
+            return MdfDataObjectToRingBuffer(xAxisData.DataObject, variable);
         }
 
         private static ISimulatorDataRingBuffer MdfDataObjectToRingBuffer(MdfDataObject dataObject, IExtendedVariableDescriptor variable)
@@ -775,7 +773,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             switch (mdfScaling.ScalingType)
             {
                 case MdfScalingType.LinearScaling:
-                    MdfLinearScaling[] mdfLinearScalings = ((MdfLinearScaling[])mdfScaling.ScalingData);
+                    MdfLinearScaling[] mdfLinearScalings = (MdfLinearScaling[])mdfScaling.ScalingData;
                     // Only the first entry of the scaling data is used.
                     double gradient = mdfLinearScalings[0].Gradient;
                     double offset = mdfLinearScalings[0].Offset;
@@ -784,19 +782,18 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                     break;
 
                 case MdfScalingType.FormulaInverse:
-                    MdfRationalScaling[] mdfRationalScalings = ((MdfRationalScaling[])mdfScaling.ScalingData);
+                    MdfRationalScaling[] mdfRationalScalings = (MdfRationalScaling[])mdfScaling.ScalingData;
                     Polynomial numerator = new Polynomial(mdfRationalScalings[0].NumeratorCoefficients);
                     Polynomial denominator = new Polynomial(mdfRationalScalings[0].DenominatorCoefficients);
                     var rationalFunction = new RationalFunction(numerator, denominator);
-                    var rationalScaling = new RationalScaling(rationalFunction);
-                    scaling = rationalScaling;
+                    scaling = new RationalScaling(rationalFunction);
 
                     break;
                 // Both table types map to the same lookup table, so the difference between them is
                 // lost on load.
                 case MdfScalingType.TableNoInterpolation:
                 case MdfScalingType.TableInterpolation:
-                    MdfTableInterpolationScaling[] mdfTableInterpolationScalings = ((MdfTableInterpolationScaling[])mdfScaling.ScalingData);
+                    MdfTableInterpolationScaling[] mdfTableInterpolationScalings = (MdfTableInterpolationScaling[])mdfScaling.ScalingData;
                     int length = mdfTableInterpolationScalings.Length;
                     XYValue[] lookupTable = new XYValue[length];
                     for (int i = 0; i < length; i++)

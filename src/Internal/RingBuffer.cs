@@ -159,19 +159,13 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             // Index is relative to the oldest item and wraps modulo NumberOfItems; with an empty
             // buffer this divides by zero. Example: first at 3, 4 items, index 2 gives slot
             // (3+2)%4 = 1.
-            T valueToReturn = valueBuffer[(indexOfFirstItem + (index % NumberOfItems)) % NumberOfItems];
-
-
-
-            return valueToReturn;
+            return valueBuffer[(indexOfFirstItem + (index % NumberOfItems)) % NumberOfItems];
         }
-        // Liefert es der rohe Wert am gegebenen Index zurück
         // Gibt den rohen Wert am rohen Index zurück
         public T GetAtRealIndex(int index)
         {
             // Reads the raw array slot, ignoring where the oldest item lies.
-            T valueToReturn = valueBuffer[index];
-            return valueToReturn;
+            return valueBuffer[index];
         }
 
 

@@ -336,7 +336,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                     // A byte above 127 has its sign bit set and must be read as negative. A plain
                     // unchecked cast would give the same result, but this form spells out the
                     // mapping.
-                    if (int8val > 127)
+                    if (int8val > sbyte.MaxValue)
                     {
                         // Turns a raw byte above 127 into its two's complement negative value. For
                         // example, 200 becomes 256 - 200 = 56 and is stored as -56, and 255

@@ -328,7 +328,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
 
                 OverallByteCount += (allowedNumberOfItems - oldNumberOfItems) * ringBufferLocal.Variable.BaseTypeSize;
                 --ringbuffersInResizeMode;
-                dynamicResizeInManualModeActive = ringbuffersInResizeMode > 0 ? true : false;
+                dynamicResizeInManualModeActive = ringbuffersInResizeMode > 0;
                 return;
             }
 

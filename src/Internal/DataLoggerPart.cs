@@ -672,18 +672,14 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                 var store = this.ExperimentStores[experimentStoreId];
 
                 // Prepare access to all the data kept in ByteArrayContainer so we can use the embedded serialized data for deserialization
-                var combinedContainerObject = SerializeDeserialize.DeserializeFromByteArray(serializedLogVariable, true);
-                var combinedContainer = (ByteArrayContainer)combinedContainerObject;
+                var combinedContainer = (ByteArrayContainer)SerializeDeserialize.DeserializeFromByteArray(serializedLogVariable, true);
 
                 // Deserialize all the individual data
-                var logVariableObj = SerializeDeserialize.DeserializeFromByteArray(combinedContainer.LogVariableData, true);
-                var logVariable = (ILogVariable)logVariableObj;
+                var logVariable = (ILogVariable)SerializeDeserialize.DeserializeFromByteArray(combinedContainer.LogVariableData, true);
 
-                var timeAxisBufferObject = SerializeDeserialize.DeserializeFromByteArray(combinedContainer.TimeAxisBufferData, true);
-                var timeAxisBuffer = timeAxisBufferObject as SimulatorDataRingBuffer;
+                var timeAxisBuffer = SerializeDeserialize.DeserializeFromByteArray(combinedContainer.TimeAxisBufferData, true) as SimulatorDataRingBuffer;
 
-                var rasterNameObject = SerializeDeserialize.DeserializeFromByteArray(combinedContainer.RasterIdData, true);
-                var rasterName = rasterNameObject as string;
+                var rasterName = SerializeDeserialize.DeserializeFromByteArray(combinedContainer.RasterIdData, true) as string;
 
                 // Add the restored logvar to the correct raster using the name we just got
                 store.AssignLogVariable(rasterName, logVariable);

@@ -274,9 +274,9 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             else if (scaling is RationalScaling)
             {
                 RationalScaling rationalScaling = scaling as RationalScaling;
-                double[] inVal = rationalScaling.RationalFunction.Numerator.Coefficients;
-                double[] outVal = rationalScaling.RationalFunction.Denominator.Coefficients;
-                MdfRationalScaling mdfRationalScaling = new MdfRationalScaling(inVal, outVal);
+                double[] numeratorCoefficients = rationalScaling.RationalFunction.Numerator.Coefficients;
+                double[] denominatorCoefficients = rationalScaling.RationalFunction.Denominator.Coefficients;
+                MdfRationalScaling mdfRationalScaling = new MdfRationalScaling(numeratorCoefficients, denominatorCoefficients);
 
                 mdfScaling.ScalingData = new MdfRationalScaling[1];
                 mdfScaling.ScalingData[0] = mdfRationalScaling;

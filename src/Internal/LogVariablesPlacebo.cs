@@ -18,9 +18,9 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal {
         /// </summary>
         ILogVariable GetLogVariableById(Guid id)
         {
-            foreach (IExperimentStore item in dataLogger.ExperimentStores)
+            foreach (IExperimentStore experimentStore in dataLogger.ExperimentStores)
             {
-                foreach (IMeasurementRaster raster in item.MeasurementRasters)
+                foreach (IMeasurementRaster raster in experimentStore.MeasurementRasters)
                 {
                     foreach (ILogVariable variable in raster.LogVariables)
                     {
@@ -30,7 +30,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal {
                         }
                     }
                 }
-                foreach (ResultStore resultStore in item.ResultStores)
+                foreach (ResultStore resultStore in experimentStore.ResultStores)
                 {
                     foreach (IVpuDataStore vpu in resultStore.VpuDataStores)
                     {
@@ -65,15 +65,15 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal {
         int Counter()
         {
             int count = 0;
-            foreach (IExperimentStore item in dataLogger.ExperimentStores)
+            foreach (IExperimentStore experimentStore in dataLogger.ExperimentStores)
             {
-                foreach (IMeasurementRaster raster in item.MeasurementRasters)
+                foreach (IMeasurementRaster raster in experimentStore.MeasurementRasters)
                 {
                     // experiment logvariablen hinzuzählen
                     count += raster.LogVariables.Count;
                 }
                 // für Results-iteriere durch...
-                foreach (ResultStore resultStore in item.ResultStores)
+                foreach (ResultStore resultStore in experimentStore.ResultStores)
                 {
                     foreach (IVpuDataStore vpu in resultStore.VpuDataStores)
                     {

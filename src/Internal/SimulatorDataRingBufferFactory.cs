@@ -313,7 +313,7 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
                 {
                     CleanUp(CalculateMaxAllowance(CalculateByteDifference(ringBufferLocal, requestedNumberOfItems)));
                     // The freed memory is shared again among the buffers still to resize.
-                    maxAllowedMemoryChunk = (maximumByteCount - OverallByteCount) / Math.Max(1, ringbuffersInResizeMode);
+                    maxAllowedMemoryChunk = CalculateMemoryChunkPerResizingBuffer();
                 }
 
                 if (CalculateByteDifference(ringBufferLocal, requestedNumberOfItems) > maxAllowedMemoryChunk)
@@ -440,11 +440,16 @@ namespace torneTec.Veos.Common.Components.DataLogger.Internal
             }
 
             {
-                int actualSize = maximumByteCount - OverallByteCount;
-                // avoid division by zero: we already know that OverallByteCount < maximum at this point
-                maxAllowedMemoryChunk = actualSize / Math.Max(1, ringbuffersInResizeMode);
+                maxAllowedMemoryChunk = CalculateMemoryChunkPerResizingBuffer();
                 ringbuffersInResizeModeComplete = ringbuffersInResizeMode;
             }
+        }
+
+        private int CalculateMemoryChunkPerResizingBuffer()
+        {
+            int actualSize = maximumByteCount - OverallByteCount;
+            // avoid division by zero: we already know that OverallByteCount < maximum at this point
+            return actualSize / Math.Max(1, ringbuffersInResizeMode);
         }
         #endregion
 
